@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Dalrobex.Components.DataSourceServices.AlaDataService.Interfaces
+{
+    public interface IAlaExtractService
+    {
+        Task ExtractAlaUsersOrgs();
+    }
+}

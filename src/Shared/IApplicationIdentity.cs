@@ -1,0 +1,7 @@
+namespace Dalrobex.Components.Shared
+{
+    public interface IApplicationIdentity
+    {
+        string ShortCode { get; }
+    }
+}

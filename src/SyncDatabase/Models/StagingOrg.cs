@@ -1,0 +1,26 @@
+using System;
+
+namespace Dalrobex.Components.SyncDatabase.Models
+{
+    #region Generated Code
+    #pragma warning disable
+    public class StagingOrg
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public string ExternalId { get; set; }
+        public string DistrictId { get; set; }
+        public string CustomerType { get; set; }
+        public string State { get; set; }
+        public System.Nullable<System.DateTime> DateCreated { get; set; }
+        public string Tags { get; set; }
+        public string JobStatusId { get; set; }
+        public System.Nullable<decimal> ZendeskId { get; set; }
+        public System.Nullable<bool> Nwea { get; set; }
+        public bool? Scantron { get; set; }
+        public bool? Renaissance { get; set; }
+        public DateTime? ServiceEndDate { get; set; }
+    }
+    #pragma warning restore
+    #endregion
+}
