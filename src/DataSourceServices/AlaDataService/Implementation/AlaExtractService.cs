@@ -30,6 +30,8 @@ namespace Dalrobex.Components.DataSourceServices.AlaDataService.Implementation
             _syncContext = syncContext;
         }
 
+        private static Task<T> GetNullableFieldValueAsync<T>(DbDataReader reader, int ordinal) => reader.GetNullableFieldValueAsync<T>(ordinal);
+
         public async Task ExtractAlaUsersOrgs()
         {
             var history = GetAlaExtractionHistory();

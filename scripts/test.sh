@@ -1,0 +1,6 @@
+#!/usr/bin/env bash
+# Builds the whole solution and runs all the tests, starting the local PostgreSQL server that they need.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+bash scripts/postgres.sh
+dotnet test Dalrobex.Components.sln

@@ -1,0 +1,6 @@
+namespace Dalrobex.Components.ConfigurationManager
+{
+    public interface IConfiguration
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Dalrobex.Components.SyncDatabase.Models
+{
+    #region Generated Code
+    #pragma warning disable
+    public class TempUser
+    {
+        public string Id { get; set; }
+    }
+    #pragma warning restore
+    #endregion
+}

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Npgsql;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Dalrobex.Components.Tests
+{
+    /// <summary>
+    /// What the tests share: the local PostgreSQL server (started by scripts/postgres.sh) and the repository's files.
+    /// </summary>
+    public static class TestEnvironment
+    {
+        public static readonly string PostgresConnectionString =
+            Environment.GetEnvironmentVariable("DALROBEX_TEST_POSTGRES") ?? "Host=localhost;Username=postgres;Password=postgres";
+
+        public static string RepositoryPath(string relativePath)
+        {
+            var directory = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(directory, "Dalrobex.Components.sln")))
+            {
+                directory = Path.GetDirectoryName(directory);
+            }
+
+            return Path.Combine(directory, relativePath);
+        }
+
+        /// <summary>
+        /// Creates an empty database of that name (dropping an earlier one), runs the SQL files in it and gives its connection string.
+        /// </summary>
+        public static async Task<string> CreateDatabaseAsync(string name, params string[] sqlFiles)
+        {
+            await using (var connection = new NpgsqlConnection(PostgresConnectionString))
+            {
+                await connection.OpenAsync();
+                await using var command = connection.CreateCommand();
+                command.CommandText = $"DROP DATABASE IF EXISTS \"{name}\" WITH (FORCE)";
+                await command.ExecuteNonQueryAsync();
+                command.CommandText = $"CREATE DATABASE \"{name}\"";
+                await command.ExecuteNonQueryAsync();
+            }
+
+            var connectionString = new NpgsqlConnectionStringBuilder(PostgresConnectionString) { Database = name, Pooling = false }.ToString();
+            await using (var connection = new NpgsqlConnection(connectionString))
+            {
+                await connection.OpenAsync();
+                foreach (var sqlFile in sqlFiles)
+                {
+                    await using var command = connection.CreateCommand();
+                    command.CommandText = await File.ReadAllTextAsync(RepositoryPath(sqlFile));
+                    await command.ExecuteNonQueryAsync();
+                }
+            }
+
+            return connectionString;
+        }
+    }
+}
