@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Npgsql;
@@ -9,12 +10,36 @@ using Xunit;
 namespace Dalrobex.Components.Tests
 {
     /// <summary>
-    /// What the tests share: the local PostgreSQL server (started by scripts/postgres.sh) and the repository's files.
+    /// What the tests share: the local PostgreSQL server (started by scripts/postgres.sh), the AWS Systems Manager
+    /// stand-in that AwsConfigurationManager reads, and the repository's files.
     /// </summary>
     public static class TestEnvironment
     {
         public static readonly string PostgresConnectionString =
             Environment.GetEnvironmentVariable("DALROBEX_TEST_POSTGRES") ?? "Host=localhost;Username=postgres;Password=postgres";
+
+        private static SsmStandIn.SsmStandIn _ssm;
+
+        /// <summary>
+        /// Serves exactly these parameters to every AwsConfigurationManager created from now on.
+        /// </summary>
+        public static void SetParameters(IDictionary<string, string> parameters)
+        {
+            if (_ssm == null)
+            {
+                _ssm = new SsmStandIn.SsmStandIn(parameters);
+                Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL", $"http://127.0.0.1:{_ssm.Port}");
+                Environment.SetEnvironmentVariable("AWS_REGION", "us-east-1");
+                Environment.SetEnvironmentVariable("AWS_ACCESS_KEY_ID", "test");
+                Environment.SetEnvironmentVariable("AWS_SECRET_ACCESS_KEY", "test");
+            }
+
+            _ssm.Parameters.Clear();
+            foreach (var parameter in parameters)
+            {
+                _ssm.Parameters[parameter.Key] = parameter.Value;
+            }
+        }
 
         public static string RepositoryPath(string relativePath)
         {
