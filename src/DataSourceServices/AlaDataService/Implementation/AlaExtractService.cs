@@ -162,7 +162,7 @@ namespace Dalrobex.Components.DataSourceServices.AlaDataService.Implementation
             {
                 externalSystems.Add(new AlaExternalSystem
                 {
-                    ExternalSystemId = await reader.GetFieldValueAsync<short>(externalSystemIdOrdinal),
+                    ExternalSystemId = (short)await reader.GetFieldValueAsync<long>(externalSystemIdOrdinal),
                     Name = await GetNullableFieldValueAsync<string>(reader, nameOrdinal)
                 });
             }
@@ -211,11 +211,11 @@ namespace Dalrobex.Components.DataSourceServices.AlaDataService.Implementation
             {
                 externalSystemSettings.Add(new AlaExternalSystemSettings
                 {
-                    ExternalSystemId = await GetNullableFieldValueAsync<short?>(reader, externalSystemIdOrdinal),
+                    ExternalSystemId = (short?)await GetNullableFieldValueAsync<long?>(reader, externalSystemIdOrdinal),
                     Inherited = await reader.GetFieldValueAsync<bool>(inheritedOrdinal),
                     OrgId = await reader.GetFieldValueAsync<long>(organizationIdOrdinal),
                     SettingsId = await reader.GetFieldValueAsync<long>(settingsIdOrdinal),
-                    SettingsKeyId = await reader.GetFieldValueAsync<short>(settingsKeyIdOrdinal),
+                    SettingsKeyId = (short)await reader.GetFieldValueAsync<long>(settingsKeyIdOrdinal),
                     SettingsValue = await GetNullableFieldValueAsync<string>(reader, settingsKeyValueOrdinal)
                 });
             }
@@ -431,7 +431,7 @@ namespace Dalrobex.Components.DataSourceServices.AlaDataService.Implementation
                 alaOrgTypes.Add(new AlaOrgType
                 {
                     CreatedDate = await GetNullableFieldValueAsync<string>(reader, createdDateOrdinal),
-                    OrgTypeId = await reader.GetFieldValueAsync<short>(orgTypeIdOrdinal),
+                    OrgTypeId = (short)await reader.GetFieldValueAsync<long>(orgTypeIdOrdinal),
                     OrgTypeName = await GetNullableFieldValueAsync<string>(reader, orgTypeNameOrdinal)
                 });
             }
@@ -477,7 +477,7 @@ namespace Dalrobex.Components.DataSourceServices.AlaDataService.Implementation
                 settingsKeys.Add(new AlaSettingsKey
                 {
                     KeyName = await GetNullableFieldValueAsync<string>(reader, keyNameOrdinal),
-                    SettingsId = await reader.GetFieldValueAsync<short>(settingsKeyIdOrdinal)
+                    SettingsId = (short)await reader.GetFieldValueAsync<long>(settingsKeyIdOrdinal)
                 });
             }
 

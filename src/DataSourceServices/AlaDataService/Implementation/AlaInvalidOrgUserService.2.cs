@@ -47,7 +47,7 @@ namespace Dalrobex.Components.DataSourceServices.AlaDataService.Implementation
             AppendAlaInvalidUsersBaseQuery(sb, "This user does not belong to an organization.");
             sb.AppendLine("LEFT OUTER JOIN TALBERIA_PROD.LORVONO_DIM_MODEL.VW_GALLETEC_ALA_USER_DB1_USER_ORGANIZATIONS UO");
             sb.AppendLine("ON U.USERID = UO.USERID");
-            sb.AppendLine("INNER JOIN TALBERIA_PROD.LORVONO_DIM_MODEL.VW_GALLETEC_ALA_ADMIN_DB1_TBL_ORGANIZATION O");
+            sb.AppendLine("LEFT JOIN TALBERIA_PROD.LORVONO_DIM_MODEL.VW_GALLETEC_ALA_ADMIN_DB1_TBL_ORGANIZATION O");
             sb.AppendLine("ON UO.ORGANIZATIONID = O.ORGANIZATIONID");
             sb.AppendLine("WHERE UO.ORGANIZATIONID IS NULL");
 
