@@ -21,24 +21,26 @@ namespace Dalrobex.Components.Tests
             await TestEnvironment.CreateDatabaseAsync("ow_dalrolor_2", "examples/dalrolor-2.sql");
         });
 
+        private static readonly NpgsqlConnectionStringBuilder Server = new NpgsqlConnectionStringBuilder(TestEnvironment.PostgresConnectionString);
         private static readonly QueryParameters AllRows = new QueryParameters { Page = 0, PageSize = 50, SearchText = "" };
 
         [Fact]
         public async Task InvalidOrgsComeWithAllTheirReasonsFromEveryDatabase()
         {
-            var service = await CreateServiceAsync(Database("ow_dalrolor_1"), Database("ow_dalrolor_2"));
+            var service = await CreateServiceAsync(Server.Host, Server.Host);
 
             var result = await service.GetFilteredOwInvalidOrgsPagedAsync(AllRows);
 
+            const string Not = "This organization does not have";
             Assert.Equal(5, result.TotalCount);
-            var reasons = result.OwInvalidOrgs.ToDictionary(o => o.SchoolName, o => o.InvalidationReason);
             Assert.Equal(
-                new[] { "Birch Academy", "Cedar Ridge High", "Demo School", "Pine Hill Elementary", "ZZ Old Campus" },
-                reasons.Keys.OrderBy(n => n));
-            Assert.Equal("This organization does not have a valid name. This organization does not have an entitlement.", reasons["Demo School"]);
-            Assert.Equal("This organization does not have a CRM account.", reasons["Cedar Ridge High"]);
-            Assert.Equal("This organization does not have a valid sales channel.", reasons["Birch Academy"]);
-            Assert.Equal("This organization does not have an entitlement.", reasons["Pine Hill Elementary"]);
+                new[]
+                {
+                    $"Birch Academy: {Not} a valid sales channel.", $"Cedar Ridge High: {Not} a CRM account.",
+                    $"Demo School: {Not} a valid name. {Not} an entitlement.", $"Pine Hill Elementary: {Not} an entitlement.",
+                    $"ZZ Old Campus: {Not} a valid name."
+                },
+                result.OwInvalidOrgs.Select(o => $"{o.SchoolName}: {o.InvalidationReason}").OrderBy(r => r));
             var demo = result.OwInvalidOrgs.Single(o => o.SchoolName == "Demo School");
             Assert.Equal((1002L, "CRM-1002", "shard-1", 0L), (demo.CustomerId, demo.CrmId, demo.Shard, demo.EntitlementQuantity));
         }
@@ -46,20 +48,20 @@ namespace Dalrobex.Components.Tests
         [Fact]
         public async Task InvalidUsersComeWithAllTheirReasonsFromEveryDatabase()
         {
-            var service = await CreateServiceAsync(Database("ow_dalrolor_1"), Database("ow_dalrolor_2"));
+            var service = await CreateServiceAsync(Server.Host, Server.Host);
 
             var result = await service.GetFilteredOwInvalidUsersPagedAsync(AllRows);
 
+            const string User = "This user does not", Email = "This user does not have a valid email address.";
             Assert.Equal(5, result.TotalCount);
-            var reasons = result.OwInvalidUsers.ToDictionary(u => u.UserName, u => u.InvalidationReason);
-            Assert.Equal(new[] { "bstone", "creyes", "dlee", "nobody", "tuser" }, reasons.Keys.OrderBy(n => n));
-            Assert.Equal("This user does not belong to an organization. This user does not have a valid email address.", reasons["bstone"]);
             Assert.Equal(
-                "This user does not belong to an organization. This user does not have a valid email address. This user does not have a valid first or last name.",
-                reasons["nobody"]);
-            Assert.Equal("This user does not have a valid email address.", reasons["creyes"]);
-            Assert.Equal("This user does not have a valid email address.", reasons["dlee"]);
-            Assert.Equal("This user does not have a valid first or last name.", reasons["tuser"]);
+                new[]
+                {
+                    $"bstone: {User} belong to an organization. {Email}", $"creyes: {Email}", $"dlee: {Email}",
+                    $"nobody: {User} belong to an organization. {Email} {User} have a valid first or last name.",
+                    $"tuser: {User} have a valid first or last name."
+                },
+                result.OwInvalidUsers.Select(u => $"{u.UserName}: {u.InvalidationReason}").OrderBy(r => r));
             var carla = result.OwInvalidUsers.Single(u => u.UserName == "creyes");
             Assert.Equal(("Carla", "Reyes", "carla@noemail.com"), (carla.FirstName, carla.LastName, carla.Email));
             Assert.Equal("10000000-0000-0000-0000-000000000003", carla.SchoolId.ToString());
@@ -68,7 +70,7 @@ namespace Dalrobex.Components.Tests
         [Fact]
         public async Task EachDatabaseIsPagedAndTheTotalsAreSummed()
         {
-            var service = await CreateServiceAsync(Database("ow_dalrolor_1"), Database("ow_dalrolor_2"));
+            var service = await CreateServiceAsync(Server.Host, Server.Host);
 
             var result = await service.GetFilteredOwInvalidOrgsPagedAsync(new QueryParameters { Page = 1, PageSize = 1, SearchText = "" });
 
@@ -79,7 +81,7 @@ namespace Dalrobex.Components.Tests
         [Fact]
         public async Task SearchTextKeepsOnlyTheMatchingRows()
         {
-            var service = await CreateServiceAsync(Database("ow_dalrolor_1"), Database("ow_dalrolor_2"));
+            var service = await CreateServiceAsync(Server.Host, Server.Host);
             var search = new QueryParameters { Page = 0, PageSize = 50, SearchText = "Ridge" };
 
             var orgs = await service.GetFilteredOwInvalidOrgsPagedAsync(search);
@@ -93,7 +95,7 @@ namespace Dalrobex.Components.Tests
         [Fact]
         public async Task AnUnreachableDatabaseIsLeftOutAndNoListGivesNothing()
         {
-            var service = await CreateServiceAsync(Database("ow_dalrolor_1", "127.0.0.1:1"), Database("ow_dalrolor_2"));
+            var service = await CreateServiceAsync("127.0.0.1:1", Server.Host);
 
             var result = await service.GetFilteredOwInvalidUsersPagedAsync(AllRows);
 
@@ -105,20 +107,14 @@ namespace Dalrobex.Components.Tests
             Assert.Empty((await unlisted.GetFilteredOwInvalidUsersPagedAsync(AllRows)).OwInvalidUsers);
         }
 
-        private static string Database(string name, string host = null)
-        {
-            var server = new NpgsqlConnectionStringBuilder(TestEnvironment.PostgresConnectionString);
-            return $"{{\"database\":\"{name}\",\"host\":\"{host ?? server.Host}\",\"username\":\"{server.Username}\",\"password\":\"{server.Password}\"}}";
-        }
-
-        /// <summary>
-        /// The DalroLor sample databases (made once: dropping them would break pooled connections) and a service reading the listed ones (none listed: the default configuration).
-        /// </summary>
-        private static async Task<IOwInvalidOrgUserService> CreateServiceAsync(params string[] databases)
+        // The sample databases are made once: dropping them would break pooled connections. No host given: the default list.
+        private static async Task<IOwInvalidOrgUserService> CreateServiceAsync(params string[] hosts)
         {
             await SampleDatabases.Value;
+            var databases = hosts.Select((host, i) =>
+                $"{{\"database\":\"ow_dalrolor_{i + 1}\",\"host\":\"{host}\",\"username\":\"{Server.Username}\",\"password\":\"{Server.Password}\"}}");
             var parameters = new Dictionary<string, string>();
-            if (databases.Length > 0)
+            if (hosts.Length > 0)
             {
                 parameters["dalrolor/database-connection-list"] = $"{{\"DatabaseConnectionList\":[{string.Join(",", databases)}]}}";
             }
