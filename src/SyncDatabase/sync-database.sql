@@ -140,6 +140,11 @@ CREATE TABLE "DalrolorOrg" (
 
 CREATE TABLE "DalrolorUser" (
     "UserId" uuid NOT NULL,
+    "SchoolId" uuid,
+    "UserName" text,
+    "FirstName" text,
+    "LastName" text,
+    "Email" text,
     CONSTRAINT "PK_DalrolorUser" PRIMARY KEY ("UserId")
 );
 

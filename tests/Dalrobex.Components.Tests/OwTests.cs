@@ -15,10 +15,11 @@ namespace Dalrobex.Components.Tests
 {
     public class OwTests
     {
-        private static readonly Lazy<Task> SampleDatabases = new Lazy<Task>(async () =>
+        private static readonly Lazy<Task<string>> SampleDatabases = new Lazy<Task<string>>(async () =>
         {
             await TestEnvironment.CreateDatabaseAsync("ow_dalrolor_1", "examples/dalrolor-1.sql");
             await TestEnvironment.CreateDatabaseAsync("ow_dalrolor_2", "examples/dalrolor-2.sql");
+            return await TestEnvironment.CreateDatabaseAsync("ow_sync", "src/SyncDatabase/sync-database.sql");
         });
 
         private static readonly NpgsqlConnectionStringBuilder Server = new NpgsqlConnectionStringBuilder(TestEnvironment.PostgresConnectionString);
@@ -110,10 +111,9 @@ namespace Dalrobex.Components.Tests
         // The sample databases are made once: dropping them would break pooled connections. No host given: the default list.
         private static async Task<IOwInvalidOrgUserService> CreateServiceAsync(params string[] hosts)
         {
-            await SampleDatabases.Value;
+            var parameters = new Dictionary<string, string> { ["postgres/sync-postgres-connection-string"] = await SampleDatabases.Value };
             var databases = hosts.Select((host, i) =>
                 $"{{\"database\":\"ow_dalrolor_{i + 1}\",\"host\":\"{host}\",\"username\":\"{Server.Username}\",\"password\":\"{Server.Password}\"}}");
-            var parameters = new Dictionary<string, string>();
             if (hosts.Length > 0)
             {
                 parameters["dalrolor/database-connection-list"] = $"{{\"DatabaseConnectionList\":[{string.Join(",", databases)}]}}";
@@ -123,23 +123,11 @@ namespace Dalrobex.Components.Tests
 
             var services = new ServiceCollection();
             services.AddSingleton(typeof(IConfigurationManager<>), typeof(AwsConfigurationManager<>));
-            services.AddSingleton<ILogger, TemporaryLogger>();
+            services.AddSingleton<ILoggerFactory, DatabaseLoggerFactory>();
+            services.AddSingleton(sp => sp.GetRequiredService<ILoggerFactory>().CreateLogger(Guid.NewGuid()));
             services.AddOwDataServices();
 
             return services.BuildServiceProvider().GetRequiredService<IOwInvalidOrgUserService>();
-        }
-
-        // TEMPORARY until the DatabaseLogger lands on main.
-        private sealed class TemporaryLogger : ILogger
-        {
-            public void Info(string message) { }
-            public void Detail(string message) { }
-            public void Warning(string message) { }
-            public void Error(string message) { }
-            public void Success(string message) { }
-            public Task<List<LogEntry>> RetrieveLogsAsync(DateTime? postedSinceDate = null) => null;
-            public Task DeleteLogsAsync() => null;
-            public (bool ServiceHealth, string ErrorMessage) CheckServiceHealth() => default;
         }
     }
 }
