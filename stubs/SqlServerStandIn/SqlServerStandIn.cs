@@ -2,8 +2,8 @@
 // talks to unchanged (Encrypt=false). It answers the pre-login without encryption (NOT_SUP), takes a SQL login (the
 // login's user and password open its PostgreSQL database: a refused login is error 18456, an unreachable database
 // 4060), then runs SQL batches and sp_executesql calls (int and nvarchar parameters, bound by their @name) in that one
-// database of the local PostgreSQL server. Result sets go back as int, bit, datetime and nvarchar columns; PostgreSQL
-// errors come back as ERROR tokens. One instance per listening port, so one per server.
+// database of the local PostgreSQL server. Result sets go back as int, bit, datetime and nvarchar(max) columns (other
+// PostgreSQL types as their text); PostgreSQL errors come back as ERROR tokens. One instance per port, so per server.
 // Run: dotnet run --project stubs/SqlServerStandIn -- <port>=<PostgreSQL connection string> [...]
 using System;
 using System.Collections.Generic;
@@ -100,9 +100,6 @@ namespace SqlServerStandIn
                                 break;
                             case 0x03:
                                 await RunProcedureAsync(database, data, response);
-                                break;
-                            case 0x06:
-                                WriteDone(response, 0xFD, 0x0020, 0);
                                 break;
                             default:
                                 WriteError(response, 4002, 16, $"The TDS message type 0x{type:X2} is not supported by the stand-in.");
@@ -293,25 +290,16 @@ namespace SqlServerStandIn
             var type = data[at++];
             switch (type)
             {
-                case 0x26:
-                    var size = data[at + 1];
-                    at += 2 + size;
-                    return size switch
-                    {
-                        0 => DBNull.Value,
-                        1 => data[at - 1],
-                        2 => BitConverter.ToInt16(data, at - 2),
-                        4 => BitConverter.ToInt32(data, at - 4),
-                        _ => BitConverter.ToInt64(data, at - 8)
-                    };
+                case 0x26 when data[at + 1] == 0:
+                    at += 2;
+                    return DBNull.Value;
+                case 0x26 when data[at + 1] == 4:
+                    at += 6;
+                    return BitConverter.ToInt32(data, at - 4);
                 case 0xE7 when BitConverter.ToUInt16(data, at) != 0xFFFF:
                     var length = BitConverter.ToUInt16(data, at + 7);
                     at += 9 + (length == 0xFFFF ? 0 : length);
                     return length == 0xFFFF ? DBNull.Value : Text(data, at - length, length);
-                case 0x63:
-                    var textLength = BitConverter.ToInt32(data, at + 9);
-                    at += 13 + Math.Max(0, textLength);
-                    return textLength < 0 ? DBNull.Value : Text(data, at - textLength, textLength);
                 default:
                     throw new NotSupportedException($"The parameter type 0x{type:X2} is not supported by the stand-in.");
             }
@@ -376,9 +364,9 @@ namespace SqlServerStandIn
                 types[i] = reader.GetFieldType(i);
                 writer.Write(0u);
                 writer.Write((ushort)0x0001);
-                if (types[i] == typeof(short) || types[i] == typeof(int) || types[i] == typeof(long))
+                if (types[i] == typeof(int))
                 {
-                    writer.Write(new byte[] { 0x26, (byte)(types[i] == typeof(short) ? 2 : types[i] == typeof(int) ? 4 : 8) });
+                    writer.Write(new byte[] { 0x26, 4 });
                 }
                 else if (types[i] == typeof(bool))
                 {
@@ -442,20 +430,10 @@ namespace SqlServerStandIn
                     writer.Write(ticks == 300 * 86400 ? days + 1 : days);
                     writer.Write(ticks == 300 * 86400 ? 0 : ticks);
                 }
-                else if (value is short number16)
-                {
-                    writer.Write((byte)2);
-                    writer.Write(number16);
-                }
-                else if (value is int number32)
-                {
-                    writer.Write((byte)4);
-                    writer.Write(number32);
-                }
                 else
                 {
-                    writer.Write((byte)8);
-                    writer.Write((long)value);
+                    writer.Write((byte)4);
+                    writer.Write((int)value);
                 }
             }
         }
