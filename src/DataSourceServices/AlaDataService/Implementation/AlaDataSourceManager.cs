@@ -62,6 +62,7 @@ namespace Dalrobex.Components.DataSourceServices.AlaDataService.Implementation
             builder.Append($"host={_configuration.SnowflakeHost};");
             builder.Append($"schema={_configuration.SnowflakeSchema};");
             builder.Append("connection_timeout=300;");
+            builder.Append("poolingEnabled=false;");
 
             var connectionString = builder.ToString();
 
