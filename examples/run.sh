@@ -6,7 +6,7 @@ cd "$(dirname "$0")/.."
 bash scripts/postgres.sh
 dotnet build -v q -nologo examples/Dalrobex.Components.Example >/dev/null
 dotnet build -v q -nologo stubs/SsmStandIn >/dev/null
-[ -d stubs/SnowflakeStandIn ] && dotnet build -v q -nologo stubs/SnowflakeStandIn >/dev/null
+dotnet build -v q -nologo stubs/SnowflakeStandIn >/dev/null
 dotnet build -v q -nologo stubs/SqlServerStandIn >/dev/null
 
 export PGPASSWORD=postgres PGOPTIONS="-c client_min_messages=warning"
@@ -26,7 +26,7 @@ pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
 bin=bin/Debug/net10.0
 dotnet stubs/SsmStandIn/$bin/SsmStandIn.dll examples/parameters.json 29280 >/dev/null & pids+=($!)
-[ -d stubs/SnowflakeStandIn ] && dotnet stubs/SnowflakeStandIn/$bin/SnowflakeStandIn.dll examples/ala-snowflake.sql 29380 >/dev/null & pids+=($!)
+dotnet stubs/SnowflakeStandIn/$bin/SnowflakeStandIn.dll examples/ala-snowflake.sql 29380 >/dev/null & pids+=($!)
 dotnet stubs/SqlServerStandIn/$bin/SqlServerStandIn.dll 29480="Host=localhost;Database=example_lms_reporting" \
     29402="Host=localhost;Database=example_lms_realm_02" 29403="Host=localhost;Database=example_lms_realm_03" >/dev/null & pids+=($!)
 for port in 29280 29380 29480 29402 29403; do
