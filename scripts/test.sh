@@ -3,4 +3,4 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/postgres.sh
-dotnet test Dalrobex.Components.sln
+dotnet test Dalrobex.Components.slnx

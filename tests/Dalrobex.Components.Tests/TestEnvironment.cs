@@ -44,7 +44,7 @@ namespace Dalrobex.Components.Tests
         public static string RepositoryPath(string relativePath)
         {
             var directory = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(directory, "Dalrobex.Components.sln")))
+            while (!File.Exists(Path.Combine(directory, "Dalrobex.Components.slnx")))
             {
                 directory = Path.GetDirectoryName(directory);
             }
