@@ -3,4 +3,5 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/postgres.sh
-dotnet test Dalrobex.Components.slnx
+dotnet build Dalrobex.Components.slnx
+dotnet test Dalrobex.Components.slnx --no-build
