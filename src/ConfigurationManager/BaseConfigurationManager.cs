@@ -47,7 +47,7 @@ namespace Dalrobex.Components.ConfigurationManager
         public IEnumerable<string> GetInvalidConfiguration()
         {
 
-            return typeof(T).GetProperties().Where(p => !HasValidValue(GetConfigurationValue(p).ToString())).Select(p => p.Name);
+            return typeof(T).GetProperties().Concat(typeof(T).GetInterfaces().SelectMany(i => i.GetProperties())).Where(p => !HasValidValue(GetConfigurationValue(p).ToString())).Select(p => p.Name);
         }
     }
 }

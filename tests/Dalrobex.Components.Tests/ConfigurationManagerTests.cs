@@ -7,6 +7,10 @@ namespace Dalrobex.Components.Tests
 {
     public class ConfigurationManagerTests
     {
+        public interface IInheritedLmsConfiguration : ILmsConfiguration
+        {
+        }
+
         [Fact]
         public void ServedAndDefaultValuesAreTypedAndTheRestAreInvalid()
         {
@@ -29,6 +33,9 @@ namespace Dalrobex.Components.Tests
             Assert.Equal(
                 new[] { "ZoneCLmsReportingPassword", "ZoneCLmsRealmServerName" },
                 manager.GetInvalidConfiguration());
+            Assert.Equal(
+                new[] { "ZoneCLmsReportingPassword", "ZoneCLmsRealmServerName" },
+                new AwsConfigurationManager<IInheritedLmsConfiguration>().GetInvalidConfiguration());
         }
     }
 }
