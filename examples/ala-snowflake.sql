@@ -56,7 +56,8 @@ INSERT INTO ANALYTICS_PROD.DIM_MODEL.VW_LEGACY_ALA_USER_DB1_USERS VALUES
     (3, 'tray', 'Tina', 'Tester', 'tina@test.org', NULL, NULL, '2021-03-04', NULL, NULL, NULL, NULL, NULL),
     (4, 'ccruz', 'Carl', 'Cruz', 'carl.cruz@riverside.edu', NULL, NULL, '2022-08-20', NULL, 8, NULL, NULL, NULL),
     (5, 'dana', 'Dana', 'demo', 'dana@northwind.edu', NULL, NULL, '2022-09-01', NULL, NULL, NULL, NULL, NULL),
-    (0, 'zzero', 'Zed', 'Zero', 'zed@northwind.edu', NULL, NULL, '2023-04-05', NULL, NULL, NULL, NULL, NULL);
+    (0, 'zzero', 'Zed', 'Zero', 'zed@northwind.edu', NULL, NULL, '2023-04-05', NULL, NULL, NULL, NULL, NULL),
+    (6, 'guest6', '', NULL, 'guest6@northwind.edu', NULL, NULL, '2023-06-07', NULL, NULL, NULL, NULL, NULL);
 
 CREATE VIEW TALBERIA_PROD.LORVONO_DIM_MODEL.VW_GALLETEC_ALA_ADMIN_DB1_TBL_ORGANIZATION AS
     SELECT * FROM ANALYTICS_PROD.DIM_MODEL.VW_LEGACY_ALA_ADMIN_DB1_TBL_ORGANIZATION;

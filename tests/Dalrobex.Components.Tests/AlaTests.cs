@@ -144,9 +144,10 @@ namespace Dalrobex.Components.Tests
                 .GetFilteredAlaInvalidUsersPagedAsync(new QueryParameters { PageSize = 10, SearchText = "" });
 
             const string User = "This user does not", Not = "This user does not have a valid";
-            Assert.Equal(4, result.TotalCount);
+            Assert.Equal(5, result.TotalCount);
             Assert.Equal(new[]
             {
+                $"6: {User} belong to an organization. {Not} first or last name.",
                 $"4: {User} belong to an organization.", $"5: {Not} first or last name.",
                 $"3: {Not} email address. {Not} first or last name.", $"0: {Not} ID."
             }, result.AlaInvalidUsers.Select(u => $"{u.UserId}: {Sorted(u.InvalidationReason)}"));
@@ -164,7 +165,7 @@ namespace Dalrobex.Components.Tests
             Assert.Equal("1: 6", Page(orgs.TotalCount, orgs.AlaInvalidOrgs.Select(o => o.OrgId)));
 
             var users = await service.GetFilteredAlaInvalidUsersPagedAsync(new QueryParameters { Page = 1, PageSize = 2, SearchText = "" });
-            Assert.Equal("4: 3 0", Page(users.TotalCount, users.AlaInvalidUsers.Select(u => u.UserId)));
+            Assert.Equal("5: 5 3", Page(users.TotalCount, users.AlaInvalidUsers.Select(u => u.UserId)));
             users = await service.GetFilteredAlaInvalidUsersPagedAsync(new QueryParameters { PageSize = 2, SearchText = "Cruz" });
             Assert.Equal("1: 4", Page(users.TotalCount, users.AlaInvalidUsers.Select(u => u.UserId)));
         }

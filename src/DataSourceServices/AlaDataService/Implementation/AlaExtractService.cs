@@ -61,6 +61,10 @@ namespace Dalrobex.Components.DataSourceServices.AlaDataService.Implementation
             catch (Exception exception)
             {
                 _logger.Error(exception.ToString());
+
+                // Drop the rows a failed step left pending, so that only the history is saved below.
+                _syncContext.DetachAll<object>();
+                _syncContext.Attach(history);
             }
             finally
             {

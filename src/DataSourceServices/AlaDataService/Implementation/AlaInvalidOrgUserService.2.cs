@@ -133,15 +133,15 @@ namespace Dalrobex.Components.DataSourceServices.AlaDataService.Implementation
 
             sb.AppendLine("UNION");
             AppendAlaInvalidUsersBaseQuery(sb, "This user does not have a valid first or last name.");
-            sb.AppendLine("WHERE LEN(U.FIRSTNAME || U.LASTNAME) = 0");
-            sb.AppendLine("OR U.FIRSTNAME || U.LASTNAME LIKE '%demo%'");
-            sb.AppendLine("OR U.FIRSTNAME || U.LASTNAME LIKE '%Test%'");
-            sb.AppendLine("OR U.FIRSTNAME || U.LASTNAME LIKE '%do_not_use%'");
+            sb.AppendLine("WHERE LEN(NVL(U.FIRSTNAME, '') || NVL(U.LASTNAME, '')) = 0");
+            sb.AppendLine("OR NVL(U.FIRSTNAME, '') || NVL(U.LASTNAME, '') LIKE '%demo%'");
+            sb.AppendLine("OR NVL(U.FIRSTNAME, '') || NVL(U.LASTNAME, '') LIKE '%Test%'");
+            sb.AppendLine("OR NVL(U.FIRSTNAME, '') || NVL(U.LASTNAME, '') LIKE '%do_not_use%'");
 
             sb.AppendLine("UNION");
             AppendAlaInvalidUsersBaseQuery(sb, "This user does not have a valid ID.");
             sb.AppendLine("WHERE U.USERID < 1) IU");
-            sb.AppendLine("WHERE :searchText = '' OR USERID || LOGINNAME || FIRSTNAME || LASTNAME || NVL(EMAIL, '') LIKE '%' || :searchText || '%'");
+            sb.AppendLine("WHERE :searchText = '' OR USERID || NVL(LOGINNAME, '') || NVL(FIRSTNAME, '') || NVL(LASTNAME, '') || NVL(EMAIL, '') LIKE '%' || :searchText || '%'");
             sb.AppendLine("GROUP BY USERID");
             sb.AppendLine("ORDER BY FIRSTNAME, LASTNAME");
             sb.AppendLine("LIMIT :limit OFFSET :offset");

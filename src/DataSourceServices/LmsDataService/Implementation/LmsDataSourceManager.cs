@@ -66,7 +66,7 @@ namespace Dalrobex.Components.DataSourceServices.LmsDataService.Implementation
             var connectionString = builder.ToString();
 
             var replacementValue = _connectionInfo.Password;
-            var loggerOutput = (_connectionInfo.Password == null) ? connectionString : connectionString.Replace(replacementValue, "You didn't say the magic word!");
+            var loggerOutput = string.IsNullOrEmpty(_connectionInfo.Password) ? connectionString : connectionString.Replace(replacementValue, "You didn't say the magic word!");
             _logger.Info("Built the connection string for SQL Server: " + loggerOutput);
 
             return connectionString;
