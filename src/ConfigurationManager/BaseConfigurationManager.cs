@@ -35,11 +35,11 @@ namespace Dalrobex.Components.ConfigurationManager
         private void AddTypeProperties(Type type, IDictionary<string, object> dictionary)
         {
             var properties = type.GetProperties();
-            foreach (PropertyInfo variable in properties)
+            foreach (PropertyInfo property in properties)
             {
-                if (!dictionary.ContainsKey(variable.Name))
+                if (!dictionary.ContainsKey(property.Name))
                 {
-                    dictionary.Add(variable.Name, GetConfigurationValue(variable));
+                    dictionary.Add(property.Name, GetConfigurationValue(property));
                 }
             }
         }

@@ -8,11 +8,11 @@ using Models;
 
 public partial class SyncContext : DbContext, ISyncContext
 {
-    private readonly ISyncDatabaseConfiguration _syncConnString;
+    private readonly ISyncDatabaseConfiguration _configuration;
 
     public SyncContext(IConfigurationManager<ISyncDatabaseConfiguration> configurationManager)
     {
-        _syncConnString = configurationManager.Configuration;
+        _configuration = configurationManager.Configuration;
     }
 
 
@@ -20,7 +20,7 @@ public partial class SyncContext : DbContext, ISyncContext
         IConfigurationManager<ISyncDatabaseConfiguration> configurationManager)
         : base(options)
     {
-        _syncConnString = configurationManager.Configuration;
+        _configuration = configurationManager.Configuration;
     }
 
     
@@ -81,7 +81,7 @@ public partial class SyncContext : DbContext, ISyncContext
     {
         if (!optionsBuilder.IsConfigured)
         {
-            optionsBuilder.UseNpgsql(_syncConnString.SyncPostgresConnectionString, opts =>
+            optionsBuilder.UseNpgsql(_configuration.SyncPostgresConnectionString, opts =>
             {
                 opts.CommandTimeout(300);
             });

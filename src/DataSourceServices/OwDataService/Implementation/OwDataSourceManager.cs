@@ -63,7 +63,7 @@ namespace Dalrobex.Components.DataSourceServices.OwDataService.Implementation
         /// </summary>
         protected override string GetConnectionString()
         {
-            var connectionStringBuilder = new NpgsqlConnectionStringBuilder
+            var connectionString = new NpgsqlConnectionStringBuilder
             {
                 Database = _connectionInfo.Database,
                 Host = _connectionInfo.Host,
@@ -73,12 +73,12 @@ namespace Dalrobex.Components.DataSourceServices.OwDataService.Implementation
             }.ToString();
             
             var redactedConnectionString = string.IsNullOrEmpty(_connectionInfo.Password)
-                ? connectionStringBuilder
-                : connectionStringBuilder.Replace(_connectionInfo.Password, "You didn't say the magic word!");
+                ? connectionString
+                : connectionString.Replace(_connectionInfo.Password, "You didn't say the magic word!");
             
             _logger.Info("Built the connection string for Postgres: " + redactedConnectionString);
 
-            return connectionStringBuilder;
+            return connectionString;
         }
 
     }
