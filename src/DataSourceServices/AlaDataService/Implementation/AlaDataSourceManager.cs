@@ -66,8 +66,7 @@ namespace Dalrobex.Components.DataSourceServices.AlaDataService.Implementation
 
             var connectionString = builder.ToString();
 
-            var replacementValue = _configuration.SnowflakePassword;
-            var loggerOutput = string.IsNullOrEmpty(_configuration.SnowflakePassword) ? connectionString : connectionString.Replace(replacementValue, "You didn't say the magic word!");
+            var loggerOutput = string.IsNullOrEmpty(_configuration.SnowflakePassword) ? connectionString : connectionString.Replace(_configuration.SnowflakePassword, "You didn't say the magic word!");
             _logger.Info("Built the connection string for Snowflake: " + loggerOutput);
 
             return connectionString;

@@ -65,8 +65,7 @@ namespace Dalrobex.Components.DataSourceServices.LmsDataService.Implementation
 
             var connectionString = builder.ToString();
 
-            var replacementValue = _connectionInfo.Password;
-            var loggerOutput = string.IsNullOrEmpty(_connectionInfo.Password) ? connectionString : connectionString.Replace(replacementValue, "You didn't say the magic word!");
+            var loggerOutput = string.IsNullOrEmpty(_connectionInfo.Password) ? connectionString : connectionString.Replace(_connectionInfo.Password, "You didn't say the magic word!");
             _logger.Info("Built the connection string for SQL Server: " + loggerOutput);
 
             return connectionString;

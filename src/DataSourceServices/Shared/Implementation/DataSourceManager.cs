@@ -43,16 +43,14 @@ namespace Dalrobex.Components.DataSourceServices.Shared.Implementation
             // if parameters are given, add them to the query
             if (parameters != null)
             {
-                command.AddParameter("limit", parameters.PageSize, System.Data.DbType.Int32);
-                command.AddParameter("offset", parameters.Page * parameters.PageSize, System.Data.DbType.Int32);
-                command.AddParameter("searchText", parameters.SearchText, System.Data.DbType.String);
+                command.AddParameter("limit", parameters.PageSize, DbType.Int32);
+                command.AddParameter("offset", parameters.Page * parameters.PageSize, DbType.Int32);
+                command.AddParameter("searchText", parameters.SearchText, DbType.String);
             }
 
             try
             {
-                var reader =
-                    await command.ExecuteReaderAsync(CommandBehavior.CloseConnection);
-                return reader;
+                return await command.ExecuteReaderAsync(CommandBehavior.CloseConnection);
             }
             catch (Exception e)
             {
