@@ -38,7 +38,7 @@ namespace Dalrobex.Components.DataSourceServices.OwDataService.Implementation
 
         /// <summary>
         /// Gets a Postgres connection from the package's data source.
-        /// It is encouraged for the implementing database manager classes to cacheSQL
+        /// It is encouraged for the implementing database manager classes to cache
         /// expensive computation
         /// </summary>
         protected override async Task<DbConnection> GetConnectionAsync()
@@ -58,7 +58,7 @@ namespace Dalrobex.Components.DataSourceServices.OwDataService.Implementation
 
         /// <summary>
         /// Gets a Postgres connection string for the implementing package's data source.
-        /// It is encouraged for the implementing database manager classes to cacheSQL
+        /// It is encouraged for the implementing database manager classes to cache
         /// expensive computation
         /// </summary>
         protected override string GetConnectionString()

@@ -19,14 +19,14 @@ namespace Dalrobex.Components.DataSourceServices.Shared.Implementation
         
         /// <summary>
         /// Gets a connection from the implementing package's data source.
-        /// It is encouraged for the implementing database manager classes to cacheSQL
+        /// It is encouraged for the implementing database manager classes to cache
         /// expensive computation
         /// </summary>
         protected abstract Task<DbConnection> GetConnectionAsync();
 
         /// <summary>
         /// Gets a connection string for the implementing package's data source.
-        /// It is encouraged for the implementing database manager classes to cacheSQL
+        /// It is encouraged for the implementing database manager classes to cache
         /// expensive computation
         /// </summary>
         protected abstract string GetConnectionString();
